@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Net;
 
 using Aspose.Email.Mapi;
 using Aspose.Email;
@@ -104,10 +105,10 @@ namespace miritia
                 string header = "<p style=\"background-color: #fff; color:#000; line-height:25px; font-family: verdana, Times, serif; font-size:12px; padding-top:8px; border-bottom: 1px solid #000;\">";
                 try
                 {
-                    header += "<b>From:</b> " + message.From.DisplayName;
+                    header += "<b>From:</b> " + WebUtility.HtmlEncode(message.From.DisplayName);
                     if (!string.IsNullOrEmpty(message.From.Address))
                     {
-                        header += " [" + message.From.Address + "]<br>" + Environment.NewLine;
+                        header += " [" + WebUtility.HtmlEncode(message.From.Address) + "]<br>" + Environment.NewLine;
                     }
                     else
                     {
@@ -115,17 +116,17 @@ namespace miritia
                     }
                     header += "<b>Date:</b> " + message.Date.ToString() + "<br>" + Environment.NewLine;
 
-                    header += "<b>To:</b> " + GetReciepent(message.To) + "<br>" + Environment.NewLine;
+                    header += "<b>To:</b> " + WebUtility.HtmlEncode(GetReciepent(message.To)) + "<br>" + Environment.NewLine;
                     if (!string.IsNullOrEmpty(GetReciepent(message.CC)))
                     {
-                        header += "<b>Cc:</b> " + GetReciepent(message.CC) + "<br>" + Environment.NewLine;
+                        header += "<b>Cc:</b> " + WebUtility.HtmlEncode(GetReciepent(message.CC)) + "<br>" + Environment.NewLine;
                     }
                     if (!string.IsNullOrEmpty(GetReciepent(message.Bcc)))
                     {
-                        header += "<b>Bcc:</b> " + GetReciepent(message.Bcc) + "<br>" + Environment.NewLine;
+                        header += "<b>Bcc:</b> " + WebUtility.HtmlEncode(GetReciepent(message.Bcc)) + "<br>" + Environment.NewLine;
                     }
 
-                    header += "<b>Subject:</b> " + message.Subject + "<br>" + Environment.NewLine;
+                    header += "<b>Subject:</b> " + WebUtility.HtmlEncode(message.Subject) + "<br>" + Environment.NewLine;
 
                     try
                     {
@@ -134,14 +135,14 @@ namespace miritia
                             header += "<b>Att:</b> ";
                             foreach (Attachment attachment in message.Attachments)
                             {
-                                header += attachment.Name + "; ";
+                                header += WebUtility.HtmlEncode(attachment.Name) + "; ";
                                 string filename = GetAttachmentPath(attachment.Name);
                                 attachment.Save(filename);
 
-                                string ext = Path.GetExtension(filename);
+                                string ext = Path.GetExtension(filename).ToLowerInvariant();
                                 if (ext == ".jpg" || ext == ".jpeg" || ext == ".jfif" || ext == ".pjpeg" || ext == ".pjp" || ext == ".png" || ext == ".webp" || ext == ".gif" || ext == ".avif" || ext == ".apng" || ext == ".tiff" || ext == ".tif" || ext == ".bmp" || ext == ".heif" || ext == ".heic" || ext == ".raw" || ext == ".cr2" || ext == ".nef" || ext == ".orf")
                                 {
-                                    imgs += "<img src=\"" + filename + "\" />";
+                                    imgs += "<img src=\"" + WebUtility.HtmlEncode(filename) + "\" />";
                                 }
                             }
                             header += "<br>" + Environment.NewLine;
@@ -164,7 +165,7 @@ namespace miritia
                             prepend(header, tempfile, imgs);
                         }
                     }
-                    catch { }
+                    catch { throw; }
 
                     string PDFConverter = get_exe_path();
                     if (File.Exists(PDFConverter))
@@ -183,9 +184,9 @@ namespace miritia
                     }
                     File.Delete(tempfile);
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { throw; }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { throw; }
         }
         private string GetAttachmentPath(string name)
         {
@@ -266,10 +267,10 @@ namespace miritia
                 string header = "<p style=\"background-color: #fff; color:#000;line-height:25px; font-family: verdana, Times, serif; font-size:12px; padding-top:8px; border-bottom: 1px solid #000;\">";
                 try
                 {
-                    header += "<b>From:</b> " + message.SenderName;
+                    header += "<b>From:</b> " + WebUtility.HtmlEncode(message.SenderName);
                     if (!string.IsNullOrEmpty(message.SenderEmailAddress))
                     {
-                        header += " [" + message.SenderEmailAddress + "]<br>" + Environment.NewLine;
+                        header += " [" + WebUtility.HtmlEncode(message.SenderEmailAddress) + "]<br>" + Environment.NewLine;
                     }
                     else
                     {
@@ -277,16 +278,16 @@ namespace miritia
                     }
                     header += "<b>Date:</b> " + message.DeliveryTime.ToString() + "<br>" + Environment.NewLine;
 
-                    header += "<b>To:</b> " + GetReciepent(message, MapiRecipientType.MAPI_TO) + "<br>" + Environment.NewLine;
+                    header += "<b>To:</b> " + WebUtility.HtmlEncode(GetReciepent(message, MapiRecipientType.MAPI_TO)) + "<br>" + Environment.NewLine;
                     if (!string.IsNullOrEmpty(GetReciepent(message, MapiRecipientType.MAPI_CC)))
                     {
-                        header += "<b>Cc:</b> " + GetReciepent(message, MapiRecipientType.MAPI_CC) + "<br>" + Environment.NewLine;
+                        header += "<b>Cc:</b> " + WebUtility.HtmlEncode(GetReciepent(message, MapiRecipientType.MAPI_CC)) + "<br>" + Environment.NewLine;
                     }
                     if (!string.IsNullOrEmpty(GetReciepent(message, MapiRecipientType.MAPI_BCC)))
                     {
-                        header += "<b>Bcc:</b> " + GetReciepent(message, MapiRecipientType.MAPI_BCC) + "<br>" + Environment.NewLine;
+                        header += "<b>Bcc:</b> " + WebUtility.HtmlEncode(GetReciepent(message, MapiRecipientType.MAPI_BCC)) + "<br>" + Environment.NewLine;
                     }
-                    header += "<b>Subject:</b> " + message.Subject + "<br>" + Environment.NewLine;
+                    header += "<b>Subject:</b> " + WebUtility.HtmlEncode(message.Subject) + "<br>" + Environment.NewLine;
 
                     try
                     {
@@ -295,13 +296,14 @@ namespace miritia
                             header += "<b>Att:</b> ";
                             foreach (MapiAttachment attachment in message.Attachments)
                             {
-                                header += attachment.FileName + "; ";
+                                header += WebUtility.HtmlEncode(attachment.FileName) + "; ";
                                 string filename = GetAttachmentPath(attachment.FileName);
                                 attachment.Save(filename);
 
-                                if (attachment.Extension == ".jpg" || attachment.Extension == ".jpeg" || attachment.Extension == ".jfif" || attachment.Extension == ".pjpeg" || attachment.Extension == ".pjp" || attachment.Extension == ".png" || attachment.Extension == ".webp" || attachment.Extension == ".gif" || attachment.Extension == ".avif" || attachment.Extension == ".apng" || attachment.Extension == ".tiff" || attachment.Extension == ".tif" || attachment.Extension == ".bmp" || attachment.Extension == ".heif" || attachment.Extension == ".heic" || attachment.Extension == ".raw" || attachment.Extension == ".cr2" || attachment.Extension == ".nef" || attachment.Extension == ".orf")
+                                string ext = (attachment.Extension ?? "").ToLowerInvariant();
+                                if (ext == ".jpg" || ext == ".jpeg" || ext == ".jfif" || ext == ".pjpeg" || ext == ".pjp" || ext == ".png" || ext == ".webp" || ext == ".gif" || ext == ".avif" || ext == ".apng" || ext == ".tiff" || ext == ".tif" || ext == ".bmp" || ext == ".heif" || ext == ".heic" || ext == ".raw" || ext == ".cr2" || ext == ".nef" || ext == ".orf")
                                 {
-                                    imgs += "<img src=\"" + filename + "\" />";
+                                    imgs += "<img src=\"" + WebUtility.HtmlEncode(filename) + "\" />";
                                 }
                             }
                             header += "<br>" + Environment.NewLine;
@@ -322,7 +324,7 @@ namespace miritia
                             prepend(header, tempfile, imgs);
                         }
                     }
-                    catch { }
+                    catch { throw; }
 
                     string PDFConverter = get_exe_path();
                     if (File.Exists(PDFConverter))
@@ -341,9 +343,9 @@ namespace miritia
                     }
                     File.Delete(tempfile);
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { throw; }
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { throw; }
         }
     }
 }

@@ -18,7 +18,7 @@ namespace miritia
         {
             string path = Path.Combine(folder, "mail.eml");
             File.WriteAllText(path, "From: \"Carol Sender\" <carol@example.com>\r\nTo: \"Ann Smith\" <ann@example.com>, bob@example.com\r\n" +
-                "Cc: \"Dan Copy\" <dan@example.com>\r\nSubject: Quarterly figures\r\nDate: Tue, 10 Nov 2026 14:30:00 +0000\r\n" +
+                "Cc: \"Dan Copy\" <dan@example.com>\r\nSubject: Figures <Q3> & more\r\nDate: Tue, 10 Nov 2026 14:30:00 +0000\r\n" +
                 "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"XX\"\r\n\r\n" +
                 "--XX\r\nContent-Type: text/html; charset=utf-8\r\n\r\n<p>Hello Ann, here are the figures.</p>\r\n" +
                 "--XX\r\nContent-Type: image/png\r\nContent-Disposition: attachment; filename=\"chart.png\"\r\nContent-Transfer-Encoding: base64\r\n\r\n" + Png + "\r\n" +
@@ -31,7 +31,7 @@ namespace miritia
             string path = Path.Combine(folder, "mail.msg");
             File.WriteAllBytes(Path.Combine(folder, "chart.png"), Convert.FromBase64String(Png));
             File.WriteAllText(Path.Combine(folder, "notes.txt"), "secret notes");
-            using (MsgKit.Email email = new MsgKit.Email(new MsgKit.Sender("carol@example.com", "Carol Sender"), "Quarterly figures"))
+            using (MsgKit.Email email = new MsgKit.Email(new MsgKit.Sender("carol@example.com", "Carol Sender"), "Figures <Q3> & more"))
             {
                 email.Recipients.AddCc("dan@example.com", "Dan Copy");
                 email.Recipients.AddTo("ann@example.com", "Ann Smith");
@@ -59,12 +59,12 @@ namespace miritia
             }
         }
 
-        // The page shows the header lines in order, then the body; the PNG is on it, the text attachment is not.
+        // The page shows the header lines in order, as text, then the body; the PNG is on it, the text attachment is not.
         private static void AssertPage(string pdf, string header)
         {
             string text = Run("pdftotext", "\"" + pdf + "\" -");
             Assert.Contains("From: Carol Sender [carol@example.com]\nDate: " + Date + "\nTo: Ann Smith [ann@example.com],bob@example.com\n" +
-                header + "Subject: Quarterly figures\nAtt: chart.png; notes.txt;\n\nHello Ann, here are the figures.", text);
+                header + "Subject: Figures <Q3> & more\nAtt: chart.png; notes.txt;\n\nHello Ann, here are the figures.", text);
             Assert.DoesNotContain("secret notes", text);
             Assert.Equal(3, Run("pdfimages", "-list \"" + pdf + "\"").Trim().Split('\n').Length);
         }
@@ -75,6 +75,7 @@ namespace miritia
             string pdf = Path.Combine(folder, "mail.pdf");
             new PDFCreator().CreatePDFFromHTMLFile(MailMessage.Load(WriteEml()), pdf);
             AssertPage(pdf, "Cc: Dan Copy [dan@example.com]\n");
+            Assert.Throws<DirectoryNotFoundException>(() => new PDFCreator { tempPath = Path.Combine(folder, "missing") }.CreatePDFFromHTMLFile(MailMessage.Load(WriteEml()), pdf));
         }
 
         [Fact]
@@ -83,6 +84,7 @@ namespace miritia
             string pdf = Path.Combine(folder, "mail.pdf");
             new PDFCreator().CreatePDFFromHTMLFile(MapiMessage.Load(WriteMsg()), pdf);
             AssertPage(pdf, "Cc: Dan Copy [dan@example.com]\nBcc: Eve Hidden [eve@example.com]\n");
+            Assert.Throws<DirectoryNotFoundException>(() => new PDFCreator { tempPath = Path.Combine(folder, "missing") }.CreatePDFFromHTMLFile(MapiMessage.Load(WriteMsg()), pdf));
         }
 
         [Fact]
