@@ -33,21 +33,21 @@ namespace miritia
             try
             {
 
-                foreach (MapiRecipient ds in message.Recipients)
+                foreach (MapiRecipient recipient in message.Recipients)
                 {
-                    if (ds.RecipientType == type)
+                    if (recipient.RecipientType == type)
                     {
-                        if (!string.IsNullOrEmpty(ds.DisplayName) && !string.IsNullOrEmpty(ds.EmailAddress))
+                        if (!string.IsNullOrEmpty(recipient.DisplayName) && !string.IsNullOrEmpty(recipient.EmailAddress))
                         {
-                            str += ds.DisplayName + " [" + ds.EmailAddress + "]";
+                            str += recipient.DisplayName + " [" + recipient.EmailAddress + "]";
                         }
-                        else if (!string.IsNullOrEmpty(ds.DisplayName))
+                        else if (!string.IsNullOrEmpty(recipient.DisplayName))
                         {
-                            str += ds.DisplayName;
+                            str += recipient.DisplayName;
                         }
-                        else if (!string.IsNullOrEmpty(ds.EmailAddress))
+                        else if (!string.IsNullOrEmpty(recipient.EmailAddress))
                         {
-                            str += ds.EmailAddress;
+                            str += recipient.EmailAddress;
                         }
                         str += ",";
                     }
@@ -67,19 +67,19 @@ namespace miritia
             try
             {
 
-                foreach (MailAddress ds in address)
+                foreach (MailAddress recipient in address)
                 {
-                    if (!string.IsNullOrEmpty(ds.DisplayName) && !string.IsNullOrEmpty(ds.Address))
+                    if (!string.IsNullOrEmpty(recipient.DisplayName) && !string.IsNullOrEmpty(recipient.Address))
                     {
-                        str += ds.DisplayName + " [" + ds.Address + "]";
+                        str += recipient.DisplayName + " [" + recipient.Address + "]";
                     }
-                    else if (!string.IsNullOrEmpty(ds.DisplayName))
+                    else if (!string.IsNullOrEmpty(recipient.DisplayName))
                     {
-                        str += ds.DisplayName;
+                        str += recipient.DisplayName;
                     }
-                    else if (!string.IsNullOrEmpty(ds.Address))
+                    else if (!string.IsNullOrEmpty(recipient.Address))
                     {
-                        str += ds.Address;
+                        str += recipient.Address;
                     }
                     str += ",";
                 }
