@@ -241,7 +241,6 @@ namespace miritia
             try
             {
                 byte[] bytestart = System.Text.Encoding.Default.GetBytes(start);
-                byte[] orgbytes = new byte[bytestart.Length];
 
                 byte[] bytes = File.ReadAllBytes(file);
 
